@@ -1,0 +1,17 @@
+namespace DataVectorInterfaces
+{
+    /// <summary>
+    /// The kinds of axis a data vector holds
+    /// </summary>
+    public enum DimensionTypes
+    {
+        /// <summary>
+        /// the x axis, time
+        /// </summary>
+        DimensionTypeDuct,
+        /// <summary>
+        /// the y axis, the measured points
+        /// </summary>
+        DimensionTypePoint
+    }
+}
