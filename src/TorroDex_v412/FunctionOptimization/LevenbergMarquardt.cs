@@ -897,8 +897,8 @@ namespace FunctionOptimization
 
             if (bReturn)
             {
-                bReturn = DataCurve.GetAxisByType(DimensionTypes.DimensionTypeDuct, out XAxisDest);
-                bReturn &= DataCurve.GetAxisByType(DimensionTypes.DimensionTypePoint, out YAxisDest);
+                bReturn = OutCurve.GetAxisByType(DimensionTypes.DimensionTypeDuct, out XAxisDest);
+                bReturn &= OutCurve.GetAxisByType(DimensionTypes.DimensionTypePoint, out YAxisDest);
             }
             if (bReturn)
             {

@@ -12,6 +12,10 @@ namespace ModelFunctionInterfaces
         /// <returns></returns>
         public static IModelFunctionInterface CreateMethod(int Function)
         {
+            if (Function == 0)
+            {
+                return new ExponentialModel();
+            }
             return null;
         }
     }
