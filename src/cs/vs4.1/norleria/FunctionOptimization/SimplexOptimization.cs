@@ -126,6 +126,9 @@ namespace FunctionOptimization {
                 m_ChangeVector--;
                 m_CriticalValue = 0.5f;
                 m_StepSize = -m_StepSize / 4;
+                for (uint i = 0; i < m_NumberOfDimensions; i++) {
+                    m_StartValues[i] = m_Vertex[i, m_Best1];
+                }
                 StartSimplex();
             }
         }
