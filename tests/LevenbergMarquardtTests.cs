@@ -201,7 +201,7 @@ namespace FunctionOptimization.Tests
         }
 
         [Fact]
-        public void ReportErrorHoldsTheLastErrorUntilTheNextSuccess()
+        public void ReportErrorHoldsTheLastError()
         {
             LevenbergMarquardt Fitter = new LevenbergMarquardt(0, 1, MakeDecay(2, 1.5, 0.25), 0, 7.8, null);
             string ErrorString;
