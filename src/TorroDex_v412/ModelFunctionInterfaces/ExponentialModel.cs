@@ -83,13 +83,10 @@ namespace ModelFunctionInterfaces
                 }
                 Params = new double[] { A, Area / A, C };
             }
-            Guess = new double[NumberParams, 1];
-            for (int i = 0; i < NumberParams; i++)
-            {
-                Guess[i, 0] = Params[i];
-            }
             m_Params = new double[3];
-            return SetLatestGuess(Guess);
+            Array.Copy(Params, m_Params, NumberParams);
+            m_PreviousParams = m_Params;
+            return GetLatestGuess(out Guess);
         }
 
         public bool GetDefaultIterations(ref int Iterations, ref int RestartIterations)
