@@ -18,7 +18,7 @@ namespace FunctionOptimization.Tests
             double[] X = Enumerable.Range(0, 40).Select(i => i * 0.2).ToArray();
             IDataVector Curve = new DataVector();
             IVectorAxis XAxis, YAxis;
-            Curve.GetAxisByType(DimensionTypes.DimensionTypeDuct, out XAxis);
+            Curve.GetAxisByType(DimensionTypes.DimensionTypeTime, out XAxis);
             Curve.GetAxisByType(DimensionTypes.DimensionTypePoint, out YAxis);
             XAxis.SetDataCopy(X);
             XAxis.First = X[0];
@@ -168,7 +168,7 @@ namespace FunctionOptimization.Tests
             IDataVector Dense;
             IVectorAxis XAxis, YAxis;
             Assert.True(FitDecay(Data).CreateEven(Data, 0, 3, 4, out Dense));
-            Dense.GetAxisByType(DimensionTypes.DimensionTypeDuct, out XAxis);
+            Dense.GetAxisByType(DimensionTypes.DimensionTypeTime, out XAxis);
             Dense.GetAxisByType(DimensionTypes.DimensionTypePoint, out YAxis);
             Assert.Equal(new double[] { 0, 1, 2, 3 }, XAxis.GetDataCopy());
             Assert.Equal(new[] { 2.25, 2 * Math.Exp(-3 / 1.5) + 0.25 }, 

@@ -27,7 +27,7 @@ namespace DataVectorInterfaces
 
         public bool GetAxisByType(DimensionTypes DimensionType, out IVectorAxis Axis)
         {
-            if (DimensionType == DimensionTypes.DimensionTypeDuct)
+            if (DimensionType == DimensionTypes.DimensionTypeTime)
             {
                 Axis = m_TimeAxis;
             }

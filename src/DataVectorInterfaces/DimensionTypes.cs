@@ -8,7 +8,7 @@ namespace DataVectorInterfaces
         /// <summary>
         /// the x axis, time
         /// </summary>
-        DimensionTypeDuct,
+        DimensionTypeTime,
         /// <summary>
         /// the y axis, the measured points
         /// </summary>

@@ -897,7 +897,7 @@ namespace FunctionOptimization
 
             if (bReturn)
             {
-                bReturn = OutCurve.GetAxisByType(DimensionTypes.DimensionTypeDuct, out XAxisDest);
+                bReturn = OutCurve.GetAxisByType(DimensionTypes.DimensionTypeTime, out XAxisDest);
                 bReturn &= OutCurve.GetAxisByType(DimensionTypes.DimensionTypePoint, out YAxisDest);
             }
             if (bReturn)
@@ -1141,7 +1141,7 @@ namespace FunctionOptimization
                         DataCurve.Title = "";
                         XAxisDest = null;
                         YAxisDest = null;
-                        bResult = DataCurve.GetAxisByType((DataVectorInterfaces.DimensionTypes.DimensionTypeDuct), out XAxisDest);
+                        bResult = DataCurve.GetAxisByType((DataVectorInterfaces.DimensionTypes.DimensionTypeTime), out XAxisDest);
                         bResult &= DataCurve.GetAxisByType((DataVectorInterfaces.DimensionTypes.DimensionTypePoint), out YAxisDest);
                         if (bResult)
                         {

@@ -149,7 +149,7 @@ namespace ModelFunctionInterfaces
             out int ValidPoints, out double[] ValidX, out double[] ValidY)
         {
             IVectorAxis XAxis, YAxis;
-            DataCurve.GetAxisByType(DimensionTypes.DimensionTypeDuct, out XAxis);
+            DataCurve.GetAxisByType(DimensionTypes.DimensionTypeTime, out XAxis);
             DataCurve.GetAxisByType(DimensionTypes.DimensionTypePoint, out YAxis);
             double[] AllX = XAxis.GetDataCopy();
             double[] AllY = YAxis.GetDataCopy();
@@ -266,7 +266,7 @@ namespace ModelFunctionInterfaces
             DenseCurve = null;
             IVectorAxis XAxis, YAxis;
             bool bReturn = DataCurve.CloneTo(ref DenseCurve);
-            bReturn &= DenseCurve.GetAxisByType(DimensionTypes.DimensionTypeDuct, out XAxis);
+            bReturn &= DenseCurve.GetAxisByType(DimensionTypes.DimensionTypeTime, out XAxis);
             bReturn &= DenseCurve.GetAxisByType(DimensionTypes.DimensionTypePoint, out YAxis);
             double[] dX = Enumerable.Range(0, FillPoints)
                 .Select(i => StartX + i * (EndX - StartX) / (FillPoints - 1)).ToArray();
