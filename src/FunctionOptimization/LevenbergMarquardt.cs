@@ -580,9 +580,9 @@ namespace FunctionOptimization
                     J_kTimesDiagMinusJ_kTimesTranspose_kInverse, out iZeroRow);
                     if (Success == false && iZeroRow >= 0)
                     {
-                        double[,] IcecutoffV = null;
+                        double[,] CutOffMatrix = null;
                         Success = MatrixTools.MtxSquareDeleteRowColumn(J_kTimesDiagMinusJ_kTimesTranspose_k,
-                            iZeroRow, iZeroRow, out IcecutoffV);
+                            iZeroRow, iZeroRow, out CutOffMatrix);
                         if (!Success)
                         {
                             m_ErrorString = FunctionOptimization.Properties.Resources.IDS_CannotCleanupInvert;
@@ -591,13 +591,13 @@ namespace FunctionOptimization
                         if (Success) // now invert that
                         {
                             J_kTimesDiagMinusJ_kTimesTranspose_kInverse = null;
-                            Success = MatrixTools.PreInverse(IcecutoffV, out MtxPreInverse, out iSecondZeroRow);
+                            Success = MatrixTools.PreInverse(CutOffMatrix, out MtxPreInverse, out iSecondZeroRow);
                             if (!Success)
                             {
                                 m_ErrorString = FunctionOptimization.Properties.Resources.IDS_CannotInvert2ndTime;
                             }
                         }
-                        IcecutoffV = null;
+                        CutOffMatrix = null;
                         if (Success)
                         {
                             Success = MatrixTools.MtxSquareInsertRowColumn(MtxPreInverse,
