@@ -67,7 +67,7 @@ namespace FunctionOptimization
             m_DataCurve = DataCurve;
             m_StartX = StartX;
             m_EndX = EndX;
-            m_dL0 = m_dLOStart;
+            m_dL0 = m_dL0Start;
             m_dV = m_dVStart;
             m_ErrorString = "";
             if (m_ModelFunction == null)
@@ -90,7 +90,7 @@ namespace FunctionOptimization
             }
         } // end constructor with every value given
 
-        private double m_dLOStart = 500.0;
+        private double m_dL0Start = 500.0;
         private double m_dVStart = 5.0;
         // the below stay the same from guess to guess
         // but the latter ones are dynamically recalced 
@@ -130,7 +130,7 @@ namespace FunctionOptimization
                 {
                     m_ModelFunction.SetSubFunction(SubFunction);
                     //reset lamda and multiplier
-                    m_dL0 = m_dLOStart;
+                    m_dL0 = m_dL0Start;
                     m_dV = m_dVStart;
                     // reset the guess
                     if (m_DataCurve != null)
@@ -176,7 +176,7 @@ namespace FunctionOptimization
                 {
                     m_ModelFunction.SetSubFunction(SubFunction);
                     //reset lamda and multiplier
-                    m_dL0 = m_dLOStart;
+                    m_dL0 = m_dL0Start;
                     m_dV = m_dVStart;
                     // reset the guess
                     if (m_DataCurve != null)
@@ -225,7 +225,7 @@ namespace FunctionOptimization
                 {
                     m_ModelFunction.SetSubFunction(SubFunction);
                     //reset lamda and multiplier
-                    m_dL0 = m_dLOStart;
+                    m_dL0 = m_dL0Start;
                     m_dV = m_dVStart;
                     m_ModelFunction.SetInitialValues(InitialValues);
                     if (m_DataCurve != null)
@@ -262,7 +262,7 @@ namespace FunctionOptimization
             }
             m_DataCurve = DataCurve;
             m_ModelFunction.SetSubFunction(SubFunction);
-            m_dL0 = m_dLOStart;
+            m_dL0 = m_dL0Start;
             m_dV = m_dVStart;
             if (DataCurve != null)
             {
@@ -297,7 +297,7 @@ namespace FunctionOptimization
             m_StartX = StartX;
             m_EndX = EndX;
             m_ModelFunction.SetSubFunction(SubFunction);
-            m_dL0 = m_dLOStart;
+            m_dL0 = m_dL0Start;
             m_dV = m_dVStart;
             if (DataCurve != null)
             {
@@ -330,7 +330,7 @@ namespace FunctionOptimization
             m_DataCurve = DataCurve;
             m_StartX = StartX;
             m_EndX = EndX;
-            m_dL0 = m_dLOStart;
+            m_dL0 = m_dL0Start;
             m_dV = m_dVStart;
             m_ModelFunction.SetSubFunction(SubFunction);
             m_ModelFunction.SetInitialValues(InitialValues);
@@ -381,7 +381,7 @@ namespace FunctionOptimization
             {
                 m_ModelFunction.SetSubFunction(SubFunction);
                 //reset lamda and multiplier
-                m_dL0 = m_dLOStart;
+                m_dL0 = m_dL0Start;
                 m_dV = m_dVStart;
                 m_ModelFunction.SetInitialValues(InitialValues);
                 if (DataCurve != null)
@@ -450,7 +450,7 @@ namespace FunctionOptimization
             m_EndX = EndX;
             m_ModelFunction.SetSubFunction(SubFunction);
             //reset lamda and multiplier
-            m_dL0 = m_dLOStart;
+            m_dL0 = m_dL0Start;
             m_dV = m_dVStart;
             // reset the guess
             if (m_DataCurve != null)
@@ -752,7 +752,7 @@ namespace FunctionOptimization
                     {
                         iRestartIterations = RestartIterations;
                         dOldIteration = 1.0e+6;
-                        m_dL0 = m_dLOStart;
+                        m_dL0 = m_dL0Start;
                         m_dV = m_dVStart;
                     }
                 }
