@@ -199,27 +199,25 @@ namespace FunctionOptimization {
             bool returnValue = true;
 
             XEndMove();
-            float measureResult = m_MeasureResult;
-
             m_SimplexState = SimplexStates.MainSimplex;
 
-            if (measureResult > m_Responses[m_Best1]) {
+            if (m_MeasureResult > m_Responses[m_Best1]) {
                 // erste Reflexion ist ein neuer Optimalpunkt, auch reflektieren ist ein Optimalpunkt, expandieren zuschlagen.
-                m_OldResult = measureResult;
+                m_OldResult = m_MeasureResult;
                 Reflect(2);
                 XStartMove(m_ChangeVector);
                 m_SimplexState = SimplexStates.RateBestVertice;
                 return returnValue;
             }
-            if (measureResult > m_Responses[m_Worst2]) {
+            if (m_MeasureResult > m_Responses[m_Worst2]) {
                 // erste Reflexion ist kein neuer Optimalpunkt, aber erste Reflexion ist besser als zweiter schlechtester.
                 Reflect(1);
                 XStartMove(m_ChangeVector);
                 return returnValue;
             }
-            if (measureResult > m_Responses[m_Worst1]) {
+            if (m_MeasureResult > m_Responses[m_Worst1]) {
                 // erste Reflexion ist schlechter als zweiter schlechtester, aber erste Reflexion ist besser als schlechtester.
-                Reflect((float)0.5);
+                Reflect(0.5f);
                 XStartMove(m_ChangeVector);
                 return returnValue;
             }
@@ -319,8 +317,8 @@ namespace FunctionOptimization {
             bool returnValue = false;
             j = 0;
             for (i = 0; i < m_NumberOfDimensions; i++) {
-                input = m_Vertex[i, m_Best1] + (float).5;
-                input2 = m_Vertex[i, m_Worst1] + (float).5;
+                input = m_Vertex[i, m_Best1] + 0.5f;
+                input2 = m_Vertex[i, m_Worst1] + 0.5f;
                 if (input < input2) {
                     input = input2 - input;
                 }
